@@ -132,8 +132,8 @@ internal sealed class StratagemController : MonoBehaviour
 		{
 			panel.SetSkill(null, MeditateTokenFallback);
 			panel.SetGates(3);
-			panel.ShowArrows(SampleDirections, SampleStep, pulse: false,
-				miss: false, timeLeft: SampleTimeLeft, showTimerBar: settings.ShowTimerBar.Value);
+			panel.ShowArrows(SampleDirections, SampleStep, succeeded: false,
+				missFlash: false, timeLeft: SampleTimeLeft, showBar: settings.ShowTimerBar.Value);
 			return;
 		}
 		panel.SetSkill(reader.Icon, Language.GetString(reader.NameToken).ToUpperInvariant());
@@ -151,22 +151,22 @@ internal sealed class StratagemController : MonoBehaviour
 		if (now < successUntil)
 		{
 			panel.ShowArrows(successDirections, successDirections.Length,
-				pulse: true, miss: false, timeLeft: 0f, showTimerBar: false);
+				succeeded: true, missFlash: false, timeLeft: 0f, showBar: false);
 		}
 		else if (reader.Meditating)
 		{
-			panel.ShowArrows(reader.Directions, reader.Step, pulse: false,
-				miss: now < missFlashUntil, reader.TimeLeft,
+			panel.ShowArrows(reader.Directions, reader.Step, succeeded: false,
+				missFlash: now < missFlashUntil, reader.TimeLeft,
 				settings.ShowTimerBar.Value);
 		}
 		else if (reader.Ready)
 		{
-			panel.ShowStatus("Ready", ready: false, 1f);
+			panel.ShowStatus("Ready", cooling: false, 1f);
 		}
 		else
 		{
 			panel.ShowStatus("Cooldown " + FormatSeconds(reader.CooldownSeconds),
-				ready: true, reader.Recharged);
+				cooling: true, reader.Recharged);
 		}
 	}
 
