@@ -100,9 +100,9 @@ internal sealed class StratagemController : MonoBehaviour
 			}
 		}
 
-		// Passing null releases every hidden overlay, so turning the option off or hiding the
+		// Not hiding releases every hidden overlay, so turning the option off or hiding the
 		// panel brings the stock overlay back.
-		UpdateVanillaOverlay(settings.HideVanillaOverlay.Value && visible ? reader.State : null);
+		UpdateVanillaOverlay(reader.State, settings.HideVanillaOverlay.Value && visible);
 
 		if (!visible)
 		{
@@ -237,12 +237,13 @@ internal sealed class StratagemController : MonoBehaviour
 
 	// The stock overlay instances, tracked each frame since they come and go. Hidden by
 	// alpha rather than disabling, and restored to the controller's alpha when released.
-	private void UpdateVanillaOverlay(EntityStates.Seeker.Meditate? state)
+	private void UpdateVanillaOverlay(EntityStates.Seeker.Meditate? state, bool hide)
 	{
 		OverlayControllerInstances(state, out var instances, out var alpha);
+		instances = hide ? instances : null;
 		// Walks backwards so RemoveAt skips nothing. A group is released when it is destroyed,
-		// when there is no overlay, or when its instance has left the list, and it gets the
-		// controller's alpha back (1 when there is no controller).
+		// when there is no overlay or nothing is to be hidden, or when its instance has left the
+		// list, and it gets the controller's alpha back (1 when there is no controller).
 		for (var i = hiddenOverlays.Count - 1; i >= 0; i--)
 		{
 			var group = hiddenOverlays[i];
@@ -309,7 +310,7 @@ internal sealed class StratagemController : MonoBehaviour
 	{
 		// Releases every hidden overlay and the ally card clearance, so nothing stays hidden once
 		// the controller is gone.
-		UpdateVanillaOverlay(null);
+		UpdateVanillaOverlay(reader.State, hide: false);
 		allyCards?.Update(null);
 	}
 }

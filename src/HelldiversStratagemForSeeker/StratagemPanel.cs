@@ -100,7 +100,7 @@ namespace HelldiversStratagemForSeeker
         static readonly Color BarTrackColor = new Color(0.9254902f, 0.9137255f, 0.8627451f, 0.16f);
         static readonly Color BadgeTextColor = new Color32(17, 20, 24, 255);
 
-        // Arrow glyph rotations by direction index: Up, Down, Left, Right.
+        // Arrow glyph rotations by direction index: Up, Down, Right, Left (MeditationReader's order).
         static readonly float[] ArrowAngles = { 0f, 180f, -90f, 90f };
 
         RectTransform root;
@@ -159,7 +159,7 @@ namespace HelldiversStratagemForSeeker
             && StratagemFont.IsStratagemFont(statusText);
         public Color ArrowColor(int index) => arrows[index].color;
         /// <summary>
-        /// Unity reports this in 0 to 360, so Left (-90) reads back as 270.
+        /// Unity reports this in 0 to 360, so Right (-90) reads back as 270.
         /// </summary>
         public float ArrowAngle(int index) => arrows[index].rectTransform.localEulerAngles.z;
         /// <summary>
