@@ -22,14 +22,12 @@ namespace TMPro
     public class TMP_Character
     {
         public uint unicode;
-        public uint glyphIndex;
         public Glyph glyph;
 
         public TMP_Character(uint unicode, TMP_FontAsset fontAsset, Glyph glyph)
         {
             this.unicode = unicode;
             this.glyph = glyph;
-            glyphIndex = glyph.index;
         }
     }
 

@@ -123,7 +123,6 @@ namespace UnityEngine
         public void SetColor(int id, Color value) => properties[id] = value;
         public void SetTexture(int id, Texture value) => properties[id] = value;
         public float GetFloat(int id) => properties.TryGetValue(id, out object value) && value is float f ? f : 0f;
-        public Color GetColor(int id) => properties.TryGetValue(id, out object value) && value is Color c ? c : Color.clear;
         public Texture GetTexture(int id) => properties.TryGetValue(id, out object value) ? value as Texture : null;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
