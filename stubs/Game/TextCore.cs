@@ -68,7 +68,10 @@ namespace UnityEngine.TextCore.LowLevel
 
         public static FontEngineError LoadFontFace(byte[] sourceFontFile, int pointSize)
         {
-            face = sourceFontFile.Length < 12 ? null : StbTrueType.CreateFont(sourceFontFile, 0);
+            fixed (byte* data = sourceFontFile)
+            {
+                face = sourceFontFile.Length < 12 || StbTrueType.stbtt_GetFontOffsetForIndex(data, 0) < 0 ? null : StbTrueType.CreateFont(sourceFontFile, 0);
+            }
             if (face == null)
             {
                 return FontEngineError.Invalid_File;
