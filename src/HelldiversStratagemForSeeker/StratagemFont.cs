@@ -37,6 +37,10 @@ internal static class StratagemFont
 	private static readonly Dictionary<(Material, TMP_FontAsset, bool), Material>
 		RetargetedMaterials = new();
 
+	// The material and face a text had before its first swap, by the material it was given, so a
+	// text given Apply again starts from those and not from its baked face.
+	private static readonly Dictionary<Material, (Material, TMP_FontAsset)> SwappedFrom = new();
+
 	public static bool Apply(TMP_Text text, bool semiBold, bool shadow)
 	{
 		var original = text.font!;
@@ -53,6 +57,10 @@ internal static class StratagemFont
 
 		// The text's own material is preferred, so any style it carries serves as the template.
 		var source = text.fontSharedMaterial ? text.fontSharedMaterial : original.material;
+		if (source && SwappedFrom.TryGetValue(source, out var before))
+		{
+			(source, original) = before;
+		}
 		var target = Get(semiBold ? SemiBoldResource : MediumResource, source);
 		if (!target)
 		{
@@ -71,6 +79,7 @@ internal static class StratagemFont
 		}
 		text.font = target;
 		text.fontSharedMaterial = Retarget(source, target!, shadow);
+		SwappedFrom[text.fontSharedMaterial] = (source, original);
 		return true;
 	}
 

@@ -225,6 +225,8 @@ namespace HelldiversStratagemForSeeker
             tile.fillMethod = Image.FillMethod.Vertical;
             tile.fillOrigin = (int) Image.OriginVertical.Top;
             Place(tile.rectTransform, RowPad, RowPad, IconSize, IconSize);
+            // Off until SetSkill gives it a sprite, so it never draws as a plain white square.
+            tile.enabled = false;
 
             Image badgeImage = NewImage("Badge", tile.rectTransform, TextColor);
             badge = badgeImage.gameObject;

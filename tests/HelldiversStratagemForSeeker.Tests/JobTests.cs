@@ -251,6 +251,9 @@ public class JobTests
         Assert.Contains(GameStandIn.StockFont, label.font.fallbackFontAssetTable);
         Assert.Equal((true, false), (label.fontSharedMaterial.IsKeywordEnabled("UNDERLAY_ON"), label.fontSharedMaterial.IsKeywordEnabled("OUTLINE_ON")));
         Assert.False(count.fontSharedMaterial.IsKeywordEnabled("UNDERLAY_ON"));
+        Material shared = label.fontSharedMaterial;
+        Assert.True(StratagemFont.Apply(label, semiBold: false, shadow: true));
+        Assert.Same(shared, label.fontSharedMaterial);
 
         var translated = new TMP_FontAsset { name = "NotoSans", material = GameStandIn.StockFont.material };
         var riskFont = new TMP_FontAsset { name = "RiskUIFont" };
