@@ -32,7 +32,11 @@ internal sealed class StratagemController : MonoBehaviour
 	private const float SampleTimeLeft = 0.6f;
 
 	private static readonly Vector2 FallbackPosition = new(24f, -96f);
-	private static readonly int[] SampleDirections = { 0, 2, 1, 1, 3 };
+	private static readonly int[] SampleDirections =
+	{
+		MeditationReader.Up, MeditationReader.Right, MeditationReader.Down, MeditationReader.Down,
+		MeditationReader.Left,
+	};
 
 	private const float MissFlashDuration = 0.25f;
 	private const float SuccessHoldDuration = 0.6f;
@@ -46,7 +50,7 @@ internal sealed class StratagemController : MonoBehaviour
 	private Vector2 loggedPosition = new(float.NaN, float.NaN);
 	private float missFlashUntil = -1f;
 	private float successUntil = -1f;
-	private readonly int[] successDirections = new int[5];
+	private readonly int[] successDirections = new int[MeditationReader.SequenceLength];
 	private bool visible;
 	private AllyCardsClearance? allyCards;
 
@@ -125,7 +129,7 @@ internal sealed class StratagemController : MonoBehaviour
 		// OffsetY is subtracted, so positive values move the panel down; the scale is clamped to
 		// the range 0.5 to 2.
 		panel.Place(CountersCorner() + new Vector2(settings.OffsetX.Value, -settings.OffsetY.Value),
-			Mathf.Clamp(settings.Scale.Value, 0.5f, 2f));
+			Mathf.Clamp(settings.Scale.Value, PluginConfig.MinScale, PluginConfig.MaxScale));
 		allyCards!.Update((RectTransform)panel.transform);
 
 		if (showSample)

@@ -148,7 +148,7 @@ internal static class StratagemFont
 			}
 			SetIfPresent(material, ShaderUtilities.ID_UnderlayOffsetX, ShadowOffset);
 			// A positive X offset and a negative Y offset put the shadow down and to the right.
-			SetIfPresent(material, ShaderUtilities.ID_UnderlayOffsetY, -0.35f);
+			SetIfPresent(material, ShaderUtilities.ID_UnderlayOffsetY, -ShadowOffset);
 			SetIfPresent(material, ShaderUtilities.ID_UnderlayDilate, 0f);
 			SetIfPresent(material, ShaderUtilities.ID_UnderlaySoftness, ShadowSoftness);
 		}

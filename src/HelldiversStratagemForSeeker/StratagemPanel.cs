@@ -78,8 +78,8 @@ namespace HelldiversStratagemForSeeker
         /// <summary>
         /// Fixed at five; ShowArrows reads five entries from its directions array.
         /// </summary>
-        readonly Image[] arrows = new Image[5];
-        readonly Shadow[] arrowShadows = new Shadow[5];
+        readonly Image[] arrows = new Image[MeditationReader.SequenceLength];
+        readonly Shadow[] arrowShadows = new Shadow[MeditationReader.SequenceLength];
 
         // The shadow cast down and to the right (screen space has y pointing up, so the offset's y is
         // negated).
