@@ -112,7 +112,7 @@ namespace HelldiversStratagemForSeeker
                 sbyte[] packed = seeker.meditationStepAndSequence;
                 // The step is clamped to 0..5, so it can index the five directions or mark them
                 // all done; the directions themselves are copied unchecked from slots 1 to 5.
-                Step = Mathf.Clamp((int)packed[0], 0, SequenceLength);
+                Step = Mathf.Clamp(packed[0], 0, SequenceLength);
                 for (int i = 0; i < SequenceLength; i++)
                 {
                     Directions[i] = packed[i + 1];

@@ -185,7 +185,7 @@ internal sealed class StratagemController : MonoBehaviour
 	{
 		// Parent it to the SpringCanvas so it scales and resolution-fits like every
 		// other piece of HUD UI, falling back to mainContainer if the path changed.
-		var spring = ((Component)hud).transform.Find(SpringCanvasPath);
+		var spring = hud.transform.Find(SpringCanvasPath);
 		panelParent = spring
 			? (RectTransform)spring
 			: (RectTransform)hud.mainContainer.transform;
