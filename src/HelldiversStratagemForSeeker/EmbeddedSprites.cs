@@ -83,18 +83,18 @@ namespace HelldiversStratagemForSeeker
                     pixel.a / 255f);
             }
 
-            var grey2 = new Texture2D(original.width, original.height, TextureFormat.RGBA32, true);
-            grey2.name = original.name + " (grey)";
-            grey2.wrapMode = TextureWrapMode.Clamp;
-            grey2.filterMode = FilterMode.Trilinear;
-            grey2.SetPixels32(pixels);
+            var greyTexture = new Texture2D(original.width, original.height, TextureFormat.RGBA32, true);
+            greyTexture.name = original.name + " (grey)";
+            greyTexture.wrapMode = TextureWrapMode.Clamp;
+            greyTexture.filterMode = FilterMode.Trilinear;
+            greyTexture.SetPixels32(pixels);
             // Uploads the pixels with mipmaps recalculated and marks the texture no longer
             // readable, which frees its CPU copy.
-            grey2.Apply(true, true);
+            greyTexture.Apply(true, true);
 
             var sprite = Sprite.Create(
-                grey2, new Rect(0, 0, grey2.width, grey2.height), new Vector2(0.5f, 0.5f));
-            sprite.name = grey2.name;
+                greyTexture, new Rect(0, 0, greyTexture.width, greyTexture.height), new Vector2(0.5f, 0.5f));
+            sprite.name = greyTexture.name;
             return sprite;
         }
 
