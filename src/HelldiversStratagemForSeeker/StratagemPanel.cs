@@ -136,7 +136,7 @@ namespace HelldiversStratagemForSeeker
         public string Header => headerText.text;
         public string Name => nameText.text;
 
-        /// <summary>The cooldown / "USE IT" line, or null while the arrow steps are showing.</summary>
+        /// <summary>The cooldown / "Ready" line, or null while the arrow steps are showing.</summary>
         public string Status => statusText.gameObject.activeSelf ? statusText.text : null;
         public bool ArrowsShown => arrowLine.activeSelf;
         public bool BarShown => bar.activeSelf;
@@ -271,8 +271,6 @@ namespace HelldiversStratagemForSeeker
             // Anchored across the chip's bottom edge at the full chip width and 3 high, so it
             // follows FitRow's resizing.
             track.anchorMin = Vector2.zero;                 // no padding
-
-
             track.anchorMax = new Vector2(1f, 0f);          // stretch horizontally
             track.pivot = new Vector2(0.5f, 0f);            // sit on the bottom edge, growing upwards
             track.anchoredPosition = Vector2.zero;
@@ -346,7 +344,7 @@ namespace HelldiversStratagemForSeeker
             badgeText.text = gates.ToString();
         }
 
-        /// <summary>The cooldown / hold-key line in place of the arrow steps, with the bar hidden. While
+        /// <summary>The cooldown / "Ready" line in place of the arrow steps, with the bar hidden. While
         /// <paramref name="cooling"/>, <paramref name="recharged"/> sets how much of the skill's tile is
         /// filled (1 = ready).</summary>
         public void ShowStatus(string status, bool cooling, float recharged)
